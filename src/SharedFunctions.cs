@@ -11,6 +11,9 @@ namespace StatisticalTools
     {
         public static Store EmptyStore;
 
+        // The text of a true comparison, as Preprocessing gives it.
+        public static string booleanOne = "1";
+
         public static void FindUnknowns(Entry values, ref List<string> matches)
         {
             List<Entry> terms = values.ToRevertedList();

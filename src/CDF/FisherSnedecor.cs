@@ -75,7 +75,11 @@ namespace StatisticalTools.CDF
             int num = SharedFunctions.GetNumOfElements(values);
             if (num <= 0)
             {
+                // x = if(v > 0, d1·v/(d1·v + d2), 0), so that x stays in [0;1] where the CDF is 0.
                 list.Clear();
+                list.AddRange(values);
+                list.Add(zero);
+                list.Add(new Term(">", TermType.Operator, 2));
                 list.AddRange(values);
                 list.AddRange(nDoF_1);
                 list.Add(new Term("*", TermType.Operator, 2));
@@ -85,6 +89,8 @@ namespace StatisticalTools.CDF
                 list.AddRange(nDoF_2);
                 list.Add(new Term("+", TermType.Operator, 2));
                 list.Add(new Term("/", TermType.Operator, 2));
+                list.Add(zero);
+                list.Add(new Term(Functions.If, TermType.Function, 3));
                                 
                 // Preprocessing the argument of the beta function once lets it be passed as a
                 // finished term array.

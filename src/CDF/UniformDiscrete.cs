@@ -118,8 +118,9 @@ namespace StatisticalTools.CDF
             {
                 //There is just a number
                 result.AddRange(values);
-                // Builds if(x < a, 0, if(x ≥ b, 1, (trunc(x) − a + (x ≥ 0)) / (b − a + 1))). For
-                // example, with a = 1, b = 6 and x = 3.4: (3 − 1 + 1)/6 = 0.5. Because x ≥ b
+                // Builds if(x < a, 0, if(x ≥ b, 1, (trunc(x) − a + (x ≥ trunc(x))) / (b − a + 1))),
+                // the count being floor(x) − a + 1. For example, with a = 1, b = 6 and x = 3.4:
+                // (3 − 1 + 1)/6 = 0.5. Because x ≥ b
                 // already returns 1, the ratio is reached only for a ≤ x < b.
                 result.AddRange(lowerBound);
                 result.Add(new Term("<", TermType.Operator, 2));
@@ -134,7 +135,8 @@ namespace StatisticalTools.CDF
                 result.Add(new Term("-", TermType.Operator, 2));
                 result.Add(Term1);
                 result.AddRange(values);
-                result.Add(Term0);
+                result.AddRange(values);
+                result.Add(new Term(Functions.Trunc, TermType.Function, 1));
                 result.Add(new Term("≥", TermType.Operator, 2));
                 result.Add(new Term("*", TermType.Operator, 2));
                 result.Add(new Term("+", TermType.Operator, 2));
@@ -201,7 +203,10 @@ namespace StatisticalTools.CDF
                     result.AddRange(values);
                     result.AddRange(index);
                     result.Add(new Term(Functions.El, TermType.Function, 2));
-                    result.Add(Term0);
+                    result.AddRange(values);
+                    result.AddRange(index);
+                    result.Add(new Term(Functions.El, TermType.Function, 2));
+                    result.Add(new Term(Functions.Trunc, TermType.Function, 1));
                     result.Add(new Term("≥", TermType.Operator, 2));
                     result.Add(new Term("*", TermType.Operator, 2));
                     result.Add(new Term("+", TermType.Operator, 2));

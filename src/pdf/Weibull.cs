@@ -80,12 +80,6 @@ namespace StatisticalTools.pdf
             List<Term> terms = new List<Term>();
             // augment
             terms.AddRange(values);
-            // shape
-            terms.AddRange(shape);
-            // scale
-            terms.AddRange(scale);
-            // append /
-            terms.Add(new Term("/", TermType.Operator, 2));
             // Each element is picked with el(values, i) and gets its own density expression, so
             // the result holds numel separate pdf terms. Indices start at 1, matching the
             // worksheet's element indexing.
@@ -110,8 +104,6 @@ namespace StatisticalTools.pdf
             terms.Add(one);
             // append mat
             terms.Add(new Term(Functions.Mat, TermType.Function, numel + 2));
-            // append multiply
-            terms.Add(new Term("*", TermType.Operator, 2));
             // append augment
             terms.Add(new Term(Functions.Augment, TermType.Function, 2));
             // append eval

@@ -50,11 +50,8 @@ namespace SMath.Manager
 
     public class ArgumentInfo
     {
-        public ArgumentSections Sections { get; }
-
         public ArgumentInfo(ArgumentSections sections)
         {
-            Sections = sections;
         }
     }
 

@@ -120,8 +120,8 @@ namespace StatisticalTools.CDF
                 result.AddRange(values);
                 // Builds if(x < a, 0, if(x ≥ b, 1, (trunc(x) − a + (x ≥ trunc(x))) / (b − a + 1))),
                 // the count being floor(x) − a + 1. For example, with a = 1, b = 6 and x = 3.4:
-                // (3 − 1 + 1)/6 = 0.5. Because x ≥ b
-                // already returns 1, the ratio is reached only for a ≤ x < b.
+                // (3 − 1 + 1)/6 = 0.5. Because x ≥ b already returns 1, the ratio is reached only
+                // for a ≤ x < b.
                 result.AddRange(lowerBound);
                 result.Add(new Term("<", TermType.Operator, 2));
                 result.Add(Term0);

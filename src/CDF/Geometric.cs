@@ -50,17 +50,14 @@ namespace StatisticalTools.CDF
         }
 
         /// <summary>
-        /// Trials must not be negative. p must lie in (0, 1], since p = 0 would leave the CDF at 0
-        /// for every x. Both checks are skipped while the value still holds variables.
+        /// p must lie in (0, 1], since p = 0 would leave the CDF at 0 for every x. The check is
+        /// skipped while p still holds variables. Trials below 0 give 0.
         /// </summary>
         public static Term[] getCDF(Term[] trials, Term[] trialSuccessProbability, Store store)
         {
             List<Term> list = new List<Term>(), tempList = new List<Term>();
             Term zero = new Term("0", TermType.Constant, 0), one = new Term("1", TermType.Constant, 0);
             //Validations            
-            if ((SharedFunctions.getArrayOfVariables(trials, store).Length == 0) && (Computation.NumericCalculation(trials, ref store).obj.ToDouble() < 0))
-            { throw new MathException(Errors.ArgumentOutOfRange); }
-
             if (SharedFunctions.getArrayOfVariables(trialSuccessProbability, store).Length == 0)
             {
                 double value = Computation.NumericCalculation(trialSuccessProbability, ref store).obj.ToDouble();

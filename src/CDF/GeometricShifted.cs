@@ -51,17 +51,14 @@ namespace StatisticalTools.CDF
 
         /// <summary>
         /// The lower limit for trials is 1 rather than 0 because the count includes the successful
-        /// trial. p must lie in (0, 1]. Both checks are skipped while the value still holds
-        /// variables.
+        /// trial, so trials below 1 give 0. p must lie in (0, 1]; the check is skipped while p
+        /// still holds variables.
         /// </summary>
         public static Term[] getCDF(Term[] trials, Term[] trialSuccessProbability, Store store)
         {
             List<Term> list = new List<Term>(), tempList = new List<Term>();
             Term zero = new Term("0", TermType.Constant, 0), one = new Term("1", TermType.Constant, 0);
             //Validations            
-            if ((SharedFunctions.getArrayOfVariables(trials, store).Length == 0) && (Computation.NumericCalculation(trials, ref store).obj.ToDouble() < 1))
-            { throw new MathException(Errors.ArgumentOutOfRange); }
-
             if (SharedFunctions.getArrayOfVariables(trialSuccessProbability, store).Length == 0)
             {
                 double value = Computation.NumericCalculation(trialSuccessProbability, ref store).obj.ToDouble();

@@ -108,13 +108,6 @@ namespace StatisticalTools.CDF
             Term TermI = new Term("i", TermType.Operand, 0);
 
             //argument check
-            if (SharedFunctions.getArrayOfVariables(values,store).Length == 0) 
-            {
-                if ( Computation.NumericCalculation(values, ref store).obj.ToDouble() < 0) 
-                {
-                    throw new MathException(Errors.ArgumentOutOfBounds);
-                }
-            }
             // λ must be strictly positive; zero is rejected just like a negative value.
             if (SharedFunctions.getArrayOfVariables(expectedValue, store).Length == 0)
             {

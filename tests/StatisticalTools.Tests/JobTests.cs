@@ -6,7 +6,7 @@ namespace StatisticalTools.Tests
 {
     /// <summary>
     /// One worksheet call of each function, in its vector form where it has one, so that the
-    /// n×2 table (input, result) is checked too.
+    /// n×2 table (input, result) is checked too, and the calls that once went wrong.
     /// </summary>
     public class JobTests
     {
@@ -15,9 +15,12 @@ namespace StatisticalTools.Tests
         [InlineData("CDF.Exponential(mat(0, 1, 2, 3, 1))", "0 0; 1 0.6321205588; 2 0.8646647168")]
         [InlineData("CDF.F(mat(0.5, 1, 2, 3, 1), 3, 7)", "0.5 0.3059636124; 1 0.5529203865; 2 0.7973063575")]
         [InlineData("CDF.Geometric(mat(0, 1, 2, 3, 1), 0.5)", "0 0.5; 1 0.75; 2 0.875")]
+        [InlineData("CDF.Geometric(-1, 0.5)", "0")]
         [InlineData("CDF.GeometricShifted(mat(1, 2, 3, 3, 1), 0.5)", "1 0.5; 2 0.75; 3 0.875")]
+        [InlineData("CDF.GeometricShifted(0.5, 0.3)", "0")]
         [InlineData("CDF.Normal(mat(-1, 0, 1, 3, 1))", "-1 0.1586552539; 0 0.5; 1 0.8413447461")]
         [InlineData("CDF.Poisson(mat(0, 1, 2, 3, 1), 2)", "0 0.1353352832; 1 0.4060058497; 2 0.6766764162")]
+        [InlineData("CDF.Poisson(-1)", "0")]
         [InlineData("CDF.Rayleigh(mat(-1, 1, 2, 3, 1))", "-1 0; 1 0.3934693403; 2 0.8646647168")]
         [InlineData("CDF.t(mat(-1, 0, 2, 3, 1), 3)", "-1 0.1955011095; 0 0.5; 2 0.9303370157")]
         [InlineData("CDF.Uniform(mat(-1, 1, 2, 3, 1), 0, 4)", "-1 0; 1 0.25; 2 0.5")]

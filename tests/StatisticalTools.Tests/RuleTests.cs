@@ -99,7 +99,7 @@ namespace StatisticalTools.Tests
         [InlineData("CDF.Exponential(1, 0)", Errors.InvalidParameter)]
         [InlineData("CDF.F(1, 0, 3)", Errors.InvalidParameter)]
         [InlineData("CDF.Geometric(2, 0)", Errors.Cross)]
-        [InlineData("CDF.GeometricShifted(0.5, 0.3)", Errors.ArgumentOutOfRange)]
+        [InlineData("CDF.GeometricShifted(2, 1.5)", Errors.Cross)]
         [InlineData("CDF.Normal(1, 0, -1)", Errors.InvalidParameter)]
         [InlineData("CDF.Poisson(1, 0)", Errors.ArgumentOutOfBounds)]
         [InlineData("CDF.Rayleigh(1, 0)", Errors.InvalidArgValue)]

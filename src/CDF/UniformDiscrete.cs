@@ -189,9 +189,21 @@ namespace StatisticalTools.CDF
                         continue;
                     }
 
-                    // Fallback for points inside the interval or still unknown: emits the ratio
-                    // alone, without the outer ifs. An element whose comparisons could not be
-                    // decided therefore gets no 0 or 1 clamping.
+                    // Fallback for points inside the interval or still unknown: emits the same
+                    // ifs as the scalar case, so an element whose comparisons could not be decided
+                    // yet is still clamped to 0 or 1 once they can.
+                    result.AddRange(values);
+                    result.AddRange(index);
+                    result.Add(new Term(Functions.El, TermType.Function, 2));
+                    result.AddRange(lowerBound);
+                    result.Add(new Term("<", TermType.Operator, 2));
+                    result.Add(Term0);
+                    result.AddRange(values);
+                    result.AddRange(index);
+                    result.Add(new Term(Functions.El, TermType.Function, 2));
+                    result.AddRange(upperBound);
+                    result.Add(new Term("≥", TermType.Operator, 2));
+                    result.Add(Term1);
                     result.AddRange(values);
                     result.AddRange(index);
                     result.Add(new Term(Functions.El, TermType.Function, 2));
@@ -216,6 +228,8 @@ namespace StatisticalTools.CDF
                     result.Add(Term1);
                     result.Add(new Term("+", TermType.Operator, 2));
                     result.Add(new Term("/", TermType.Operator, 2));
+                    result.Add(new Term(Functions.If, TermType.Function, 3));
+                    result.Add(new Term(Functions.If, TermType.Function, 3));
                 }
                 // Every iteration pushes exactly one result term sequence, so mat receives n
                 // entries followed by the row count n and the column count 1.

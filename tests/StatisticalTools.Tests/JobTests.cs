@@ -1,4 +1,6 @@
 using System.Linq;
+using SMath.Manager;
+using SMath.Math;
 using SMath.Math.Numeric;
 using Xunit;
 
@@ -29,6 +31,17 @@ namespace StatisticalTools.Tests
         public void CDF(string line, string expected)
         {
             Worksheet.AssertResult(line, expected);
+        }
+
+        // A bound still unknown leaves the element's comparisons to the end; once it is known,
+        // a point below it gives 0, not a negative ratio.
+        [Fact]
+        public void CDFWithAnUnknownBound()
+        {
+            Term[] cdf = StatisticalTools.CDF.UniformDiscrete.getCDF(TermsConverter.ToTerms("mat(0, 3, 7, 3, 1)"), TermsConverter.ToTerms("a"), TermsConverter.ToTerms("6"), null);
+            Term[] known = cdf.Select(term => term.Text == "a" ? new Term("2", TermType.Number, 0) : term).ToArray();
+            Store store = null;
+            Assert.Equal(new double[] { 0, 0, 3, 0.4, 7, 1 }, Computation.NumericCalculation(known, ref store).obj.Elements.Select(z => System.Math.Round(z.Real, 10)));
         }
 
         [Theory]

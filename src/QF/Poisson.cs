@@ -101,7 +101,7 @@ namespace StatisticalTools.QF
                 /// only numerical probability value
                 /// 
 
-                int maxToInf = (int)(200 * SMath.Math.Computation.NumericCalculation(expectedValue, ref store).obj.ToDouble()); // 200 times expected value : close to Infinity or numeric overflow
+                int maxToInf = (int)(200 * System.Math.Max(1, SMath.Math.Computation.NumericCalculation(expectedValue, ref store).obj.ToDouble())); // 200 times expected value, and at least 200 : close to Infinity or numeric overflow
                 for (int i = 0; i <= maxToInf; i++)
                 { // looking for the value of the numerical counter, for which the cdf value is equal to p.
                     SMath.Manager.Term[] indexTerm = SMath.Manager.TermsConverter.ToTerms(i.ToString()); // ith index position for multiple values
@@ -121,11 +121,14 @@ namespace StatisticalTools.QF
                         break;
                     }
                 }
-
+                if (finalStatement.Count == 0)
+                { // no k within the bound: p is 1, or so close to it that the CDF never reaches it
+                    finalStatement.Add(new SMath.Manager.Term("∞", SMath.Manager.TermType.Number, 0));
+                }
             }
             else
             {
-                int maxToInf = (int)(200 * SMath.Math.Computation.NumericCalculation(expectedValue, ref store).obj.ToDouble()); // 200 times expected value : close to Infinity or numeric overflow
+                int maxToInf = (int)(200 * System.Math.Max(1, SMath.Math.Computation.NumericCalculation(expectedValue, ref store).obj.ToDouble())); // 200 times expected value, and at least 200 : close to Infinity or numeric overflow
                 finalStatement.AddRange(probability);// value
                 for (int i = 1; i <= count; i++)
                 {
@@ -151,8 +154,9 @@ namespace StatisticalTools.QF
                     if (SMath.Math.Computation.Preprocessing(statement.ToArray(), ref store)[0].ToString() == SharedFunctions.booleanOne)
                     {
                         // This runs the same linear search for each element on its own. A miss
-                        // within 200·λ leaves that element out, and mat then gets fewer than count
+                        // within the bound gives ∞, as in the scalar case, so mat gets count
                         // entries.
+                        int found = finalStatement.Count;
                         for (int j = 0; j <= maxToInf; j++)
                         {
                             SMath.Manager.Term[] indexJTerm = SMath.Manager.TermsConverter.ToTerms(j.ToString()); // jth index position for multiple values
@@ -168,6 +172,10 @@ namespace StatisticalTools.QF
                                 finalStatement.AddRange(indexJTerm);
                                 break;
                             }
+                        }
+                        if (finalStatement.Count == found)
+                        {
+                            finalStatement.Add(new SMath.Manager.Term("∞", SMath.Manager.TermType.Number, 0));
                         }
                     }
                     else

@@ -79,8 +79,8 @@ namespace StatisticalTools.QF
             List<Term> terms = new List<Term>();
             List<Term> res = new List<Term>();
             res.AddRange(vec);
-            // Vector elements are not range-checked; each one is evaluated and passed straight to
-            // InverseLeftProbability.
+            // Each vector element is evaluated, and one outside [0;1] gives the scalar's error;
+            // the ends 0 and 1 are passed to InverseLeftProbability.
             for (int i = 1; i <= NumOfElements; i++)
             {
                terms.Clear();
@@ -88,7 +88,9 @@ namespace StatisticalTools.QF
                terms.Add(new Term(i.ToString(), TermType.Operand, 0));
                terms.Add(new Term(Functions.El, TermType.Function, 2));
                terms.Add(new Term(Functions.Eval, TermType.Function, 1));
-               SMath.Math.Numeric.TNumber qf = (SMath.Math.Numeric.TNumber)Distrib.InverseLeftProbability(Computation.NumericCalculation(terms.ToArray(), ref store).obj.ToDouble());
+               double p = Computation.NumericCalculation(terms.ToArray(), ref store).obj.ToDouble();
+               if ((p < 0) | (p > 1)) throw new SMath.Manager.MathException(Errors.PValueMustBeInRange);
+               SMath.Math.Numeric.TNumber qf = (SMath.Math.Numeric.TNumber)Distrib.InverseLeftProbability(p);
                res.AddRange(qf.obj.ToTerms());
             }
 

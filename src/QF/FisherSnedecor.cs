@@ -85,8 +85,8 @@ namespace StatisticalTools.QF
             List<Term> terms = new List<Term>();
             List<Term> res = new List<Term>();
             res.AddRange(vec);
-            // Elements are indexed from 1 with the el function; no per-element range check is
-            // done.
+            // Elements are indexed from 1 with the el function; one outside [0;1] gives the
+            // scalar's error.
             for (int i = 1; i <= NumOfElements; i++)
             {
                terms.Clear();
@@ -94,7 +94,9 @@ namespace StatisticalTools.QF
                terms.Add(new Term(i.ToString(), TermType.Operand, 0));
                terms.Add(new Term(Functions.El, TermType.Function, 2));
                terms.Add(new Term(Functions.Eval, TermType.Function, 1));
-               SMath.Math.Numeric.TNumber num = (SMath.Math.Numeric.TNumber)Distrib.InverseLeftProbability(Computation.NumericCalculation(terms.ToArray(), ref store).obj.ToDouble());
+               double p = Computation.NumericCalculation(terms.ToArray(), ref store).obj.ToDouble();
+               if ((p < 0) | (p > 1)) throw new SMath.Manager.MathException(Errors.PValueMustBeInRange);
+               SMath.Math.Numeric.TNumber num = (SMath.Math.Numeric.TNumber)Distrib.InverseLeftProbability(p);
                res.AddRange(num.obj.ToTerms());
             }
 

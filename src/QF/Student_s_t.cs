@@ -79,8 +79,8 @@ namespace StatisticalTools.QF
 				List<Term> terms = new List<Term>();
 				List<Term> res = new List<Term>();
 				res.AddRange(vec);
-				// Vector elements get no range check here, so out-of-range entries reach
-				// InverseLeftProbability unfiltered.
+				// Vector elements outside [0;1] give the scalar's error; the ends 0 and 1 reach
+				// InverseLeftProbability.
 				for (int i = 1; i <= NumOfElements; i++)
 				{
 					terms.Clear();
@@ -88,7 +88,9 @@ namespace StatisticalTools.QF
 					terms.Add(new Term(i.ToString(), TermType.Operand, 0));
 					terms.Add(new Term(Functions.El, TermType.Function, 2));
 					terms.Add(new Term(Functions.Eval, TermType.Function, 1));
-					SMath.Math.Numeric.TNumber num = (SMath.Math.Numeric.TNumber)Distrib.InverseLeftProbability(Computation.NumericCalculation(terms.ToArray(), ref store).obj.ToDouble());
+					double p = Computation.NumericCalculation(terms.ToArray(), ref store).obj.ToDouble();
+					if ((p < 0) | (p > 1)) throw new SMath.Manager.MathException(Errors.PValueMustBeInRange);
+					SMath.Math.Numeric.TNumber num = (SMath.Math.Numeric.TNumber)Distrib.InverseLeftProbability(p);
 					res.AddRange(num.obj.ToTerms());
 				}
 

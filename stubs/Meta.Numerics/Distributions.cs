@@ -69,9 +69,14 @@ namespace Meta.Numerics.Statistics.Distributions
 
     internal static class Quantile
     {
-        // Widens [lo, hi] until it holds the quantile of the increasing cdf, then halves it.
+        // Widens [lo, hi] until it holds the quantile of the increasing cdf, then halves it. At p = 0
+        // the lower end of the support (lo, or -∞ where lo < 0), at p = 1 +∞.
         public static double Bisect(Func<double, double> cdf, double p, double lo, double hi)
         {
+            if (p <= 0 || p >= 1)
+            {
+                return p >= 1 ? double.PositiveInfinity : lo < 0 ? double.NegativeInfinity : lo;
+            }
             while (cdf(hi) < p)
             {
                 hi *= 2;

@@ -236,17 +236,15 @@ namespace StatisticalTools.Tools
                             throw new MathException(Errors.Invalid);
                 }
 
-                // Builds 1 - sum·exp(a·ln x - ln Γ(a) - x); working in logarithms keeps x^a and
-                // Γ(a) from overflowing for large a.
+                // Builds 1 - sum·exp(a·ln x - ln Γ(a) - x); working in logarithms, with ln Γ(a)
+                // taken directly, keeps x^a and Γ(a) from overflowing for large a.
                 terms_new.Add(t_one);
                 terms_new.AddRange(t_part1);
                 terms_new.AddRange(var_a);
                 terms_new.AddRange(values);
                 terms_new.Add(new Term(Functions.Ln, TermType.Function, 1));
                 terms_new.Add(new Term("*", TermType.Operator, 2));
-                terms_new.AddRange(var_a);
-                terms_new.Add(new Term(Functions.Gamma, TermType.Function, 1));
-                terms_new.Add(new Term(Functions.Ln, TermType.Function, 1));
+                terms_new.AddRange(((TNumber)AdvancedMath.LogGamma(Computation.NumericCalculation(var_a, ref store).obj.ToDouble())).obj.ToTerms());
                 terms_new.Add(new Term("-", TermType.Operator, 2));
                 terms_new.AddRange(values);
                 terms_new.Add(new Term("-", TermType.Operator, 2));
@@ -390,9 +388,7 @@ namespace StatisticalTools.Tools
                 terms_new.AddRange(values);
                 terms_new.Add(new Term(Functions.Ln, TermType.Function, 1));
                 terms_new.Add(new Term("*", TermType.Operator, 2));
-                terms_new.AddRange(var_a);
-                terms_new.Add(new Term(Functions.Gamma, TermType.Function, 1));
-                terms_new.Add(new Term(Functions.Ln, TermType.Function, 1));
+                terms_new.AddRange(((TNumber)AdvancedMath.LogGamma(Computation.NumericCalculation(var_a, ref store).obj.ToDouble())).obj.ToTerms());
                 terms_new.Add(new Term("-", TermType.Operator, 2));
                 terms_new.AddRange(values);
                 terms_new.Add(new Term("-", TermType.Operator, 2));

@@ -11,6 +11,11 @@ namespace Meta.Numerics.Functions
             return SpecialFunctions.BesselY(nu, x);
         }
 
+        public static double LogGamma(double x)
+        {
+            return SpecialFunctions.GammaLn(x);
+        }
+
         public static double Erf(double x)
         {
             return SpecialFunctions.Erf(x);

@@ -113,9 +113,9 @@ namespace StatisticalTools.Tools
                     throw new MathException(Errors.Dimension);
             }
 
-            // The a and b check runs when either one is free of variables, and then both are
+            // The a and b check runs when both are free of variables, and then both are
             // evaluated numerically.
-            if (SharedFunctions.getArrayOfVariables(var_a, store).Length == 0 || SharedFunctions.getArrayOfVariables(var_b, store).Length == 0 )
+            if (SharedFunctions.getArrayOfVariables(var_a, store).Length == 0 && SharedFunctions.getArrayOfVariables(var_b, store).Length == 0 )
                 if (Computation.NumericCalculation(var_a, ref store).obj.ToDouble() <= 0 || Computation.NumericCalculation(var_b, ref store).obj.ToDouble() <= 0)
                     throw new MathException(Errors.Dimension);
 

@@ -6,6 +6,7 @@ using SMath.Manager;
 using SMath.Math.Numeric;
 using SMath.Math;
 using SMath.Math.Symbolic;
+using Meta.Numerics.Functions;
 
 namespace StatisticalTools.Tools
 {
@@ -139,22 +140,12 @@ namespace StatisticalTools.Tools
 
             // Prefactor Gamma(a+b)/(Gamma(a)*Gamma(b)) * x^a * (1-x)^b.
             concat.Clear();
-            // Postfix form of Gamma(a+b)/(Gamma(a)*Gamma(b)) * exp(a*ln x + b*ln(1-x)). The
+            // Postfix form of exp(ln Gamma(a+b) - ln Gamma(a) - ln Gamma(b) + a*ln x + b*ln(1-x)),
+            // the Gamma ratio taken in logarithms so that large a and b do not overflow. The
             // prefactor is fixed before any swap, and it stays the same under the swap because the
             // symmetric form has the same value.
-            concat.AddRange(var_a);
-            concat.AddRange(var_b);
-            concat.Add(new Term("+", TermType.Operator, 2));
-            concat.Add(new Term(Functions.Gamma, TermType.Function, 1));
-
-            concat.AddRange(var_a);
-            concat.Add(new Term(Functions.Gamma, TermType.Function, 1));
-
-            concat.AddRange(var_b);
-            concat.Add(new Term(Functions.Gamma, TermType.Function, 1));
-
-            concat.Add(new Term("*", TermType.Operator, 2));
-            concat.Add(new Term("/", TermType.Operator, 2));
+            double dbl_a = Computation.NumericCalculation(var_a, ref store).obj.ToDouble(), dbl_b = Computation.NumericCalculation(var_b, ref store).obj.ToDouble();
+            concat.AddRange(((TNumber)(AdvancedMath.LogGamma(dbl_a + dbl_b) - AdvancedMath.LogGamma(dbl_a) - AdvancedMath.LogGamma(dbl_b))).obj.ToTerms());
 
             concat.AddRange(var_a);
             concat.AddRange(values);
@@ -169,8 +160,8 @@ namespace StatisticalTools.Tools
             concat.Add(new Term("*", TermType.Operator, 2));
 
             concat.Add(new Term("+", TermType.Operator, 2));
+            concat.Add(new Term("+", TermType.Operator, 2));
             concat.Add(new Term(Functions.Exp, TermType.Function, 1));
-            concat.Add(new Term("*", TermType.Operator, 2));
             // The prefactor is computed from the original x, a and b.
             Term[] BESTAUX = Computation.Preprocessing(concat.ToArray(), ref store);
 

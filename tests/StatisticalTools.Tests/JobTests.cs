@@ -85,6 +85,7 @@ namespace StatisticalTools.Tests
         [InlineData("Heaviside(mat(1, 2, 3, 3, 1), 2)", "1 0; 2 0.5; 3 1")]
         [InlineData("BesselY(0, mat(1, 2, 3, 3, 1))", "1 0.08825696422; 2 0.5103756726; 3 0.3768500100")]
         [InlineData("BetaRegularized(mat(0.1, 0.5, 0.9, 3, 1), 2, 3)", "0.1 0.0523; 0.5 0.6875; 0.9 0.9963")]
+        [InlineData("BetaRegularized(0.45, 100, 100)", "0.07838793271")]
         [InlineData("GammaRegularized.Q(3, mat(0, 1, 4, 3, 1))", "0 1; 1 0.9196986029; 4 0.2381033056")]
         [InlineData("GammaRegularized.Q(200, 200)", "0.4905965820")]
         [InlineData("GammaRegularized.Q(200, 250)", "0.0004822127596")]

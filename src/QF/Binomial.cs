@@ -117,7 +117,7 @@ namespace StatisticalTools.QF
                 {
                     // The loop index is turned into a numeric term so it can be the upper bound of
                     // the sum.
-                    Term[] normalTerms = TermsConverter.ToTerms(((int)i).ToString());
+                    Term[] normalTerms = TermsConverter.ToTerms(i.ToString());
                     // trials!/i!(trials-i)!*successProbability^i*(1-successProbability)^(trials-i)
                     terms.AddRange(trials);
                     terms.Add(new Term("!", TermType.Operator, 1));
@@ -189,7 +189,7 @@ namespace StatisticalTools.QF
                 int ntl = (int)Computation.NumericCalculation(trials, ref store).obj.ToDouble();
                 for (int i = 0; i <= ntl; i++)
                 {
-                    Term[] normalTerms = TermsConverter.ToTerms(((int)i).ToString());
+                    Term[] normalTerms = TermsConverter.ToTerms(i.ToString());
                     // trials!/i!(trials-i)!*successProbability^i*(1-successProbability)^(trials-i)
                     terms.AddRange(trials);
                     terms.Add(new Term("!", TermType.Operator, 1));
@@ -231,7 +231,7 @@ namespace StatisticalTools.QF
                 // Worksheet element indexing is 1-based here, so j runs from 1 to lengthOfVector.
                 for (int j = 1; j <= lengthOfVector; j++)
                 {
-                    Term[] normalTerms = TermsConverter.ToTerms(((int)j).ToString());
+                    Term[] normalTerms = TermsConverter.ToTerms(j.ToString());
                     // The scratch list is reused for each element's range test, so it is cleared
                     // first.
                     terms.Clear();

@@ -105,7 +105,7 @@ namespace StatisticalTools.QF
 		        // The input values are pushed first so that augment() later puts them in column 1,
 		        // with the quantiles in column 2.
 		        words.AddRange(values);
-		        for(int i = 1; i <= (int) size; i++){
+		        for(int i = 1; i <= size; i++){
                     Term[] ipos = TermsConverter.ToTerms(i.ToString());
 			        frn.Clear();
 			        frn.AddRange(values);
@@ -150,7 +150,7 @@ namespace StatisticalTools.QF
 		        // plus the two dimension terms, so 3 values give mat(…, 3, 1) with 5 arguments.
 		        words.Add(new Term(size.ToString(), TermType.Number, 0));
 		        words.Add(M1);
-		        words.Add(new Term(Functions.Mat, TermType.Function, 0+ size + 2)); // number of elements inside the mat plus the size row and colum
+		        words.Add(new Term(Functions.Mat, TermType.Function, size + 2)); // number of elements inside the mat plus the size row and colum
 		        words.Add(new Term(Functions.Augment, TermType.Function, 2));
 		        words.Add(new Term(Functions.Eval, TermType.Function, 1));
 	        }

@@ -103,7 +103,7 @@ namespace StatisticalTools.QF
 		        // The input values come first so that augment() places them in column 1, with the
 		        // quantiles in column 2.
 		        words.AddRange(values);
-		        for(int i = 1; i <= (int) size; i++){
+		        for(int i = 1; i <= size; i++){
                     Term[] ipos = TermsConverter.ToTerms(i.ToString());
 			        frn.Clear();
 			        frn.AddRange(values);
@@ -149,7 +149,7 @@ namespace StatisticalTools.QF
 		        // dimension terms, for example 4 values give 6 arguments.
 		        words.Add(new Term(size.ToString(), TermType.Number, 0));
 		        words.Add(M1);
-		        words.Add(new Term(Functions.Mat, TermType.Function, 0+ size + 2)); // number of elements inside the mat plus the size row and colum
+		        words.Add(new Term(Functions.Mat, TermType.Function, size + 2)); // number of elements inside the mat plus the size row and colum
 		        words.Add(new Term(Functions.Augment, TermType.Function, 2));
 		        words.Add(new Term(Functions.Eval, TermType.Function, 1));
 	        }

@@ -153,7 +153,7 @@ namespace StatisticalTools.QF
                 terms.AddRange(probability);
                 for (int i = 1; i <= lengthOfVector; i++)
                 {
-                    Term[] normalTerms = TermsConverter.ToTerms(((int)i).ToString());
+                    Term[] normalTerms = TermsConverter.ToTerms(i.ToString());
                     validationTerms.Clear();
                     validationTerms.AddRange(probability);
                     validationTerms.AddRange(normalTerms);

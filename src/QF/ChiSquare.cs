@@ -57,7 +57,6 @@ namespace StatisticalTools.QF
           ref Term[] result)
       {
          Term[] values = Computation.Preprocessing(args[0], ref store);
-         Term[] v = (root.ArgsCount == 2) ? Computation.Preprocessing(args[1], ref store) : new Term[] { new Term("1", TermType.Operand, 0) };
          // Degrees of freedom are truncated to int by the cast, so 2.7 becomes 2; the default is
          // 1.
          ChiSquaredDistribution Distrib = new ChiSquaredDistribution((root.ArgsCount == 2) ? (int)Computation.NumericCalculation(args[1], ref store).obj.ToDouble() : 1);

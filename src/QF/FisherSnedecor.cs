@@ -58,9 +58,6 @@ namespace StatisticalTools.QF
           ref Term[] result)
       {
          Term[] values = Computation.Preprocessing(args[0], ref store);
-         Term[] df1 = (root.ArgsCount == 3) ? Computation.Preprocessing(args[1], ref store) : new Term[] { new Term("1", TermType.Operand, 0) };
-         Term[] df2 = (root.ArgsCount == 3) ? Computation.Preprocessing(args[2], ref store) : new Term[] { new Term("1", TermType.Operand, 0) };
-
          // Both degrees of freedom default to 1 when only the probability is given; they are kept
          // as doubles, so fractional values pass through.
          double d1 = (root.ArgsCount == 3) ? Computation.NumericCalculation(args[1], ref store).obj.ToDouble() : 1;

@@ -57,7 +57,6 @@ namespace StatisticalTools.QF
 				ref Term[] result)
 		{
 			Term[] values = Computation.Preprocessing(args[0], ref store);
-			Term[] v = (root.ArgsCount == 2) ? Computation.Preprocessing(args[1], ref store) : new Term[] { new Term("1", TermType.Operand, 0) };
 			// Degrees of freedom are read as a double, so non-integer ν is accepted; ν defaults to
 			// 1.
 			StudentDistribution Distrib = new StudentDistribution((root.ArgsCount == 2) ? Computation.NumericCalculation(args[1], ref store).obj.ToDouble() : 1);

@@ -84,7 +84,6 @@ namespace StatisticalTools.pdf
         public static Term[] getPdf(Term[] values, Term[] nDoF, Store store)
         {
             List<Term> form = new List<Term>();
-            Term _zero = new Term("0", TermType.Number);
             Term _one  = new Term("1", TermType.Number);
             Term _two  = new Term("2", TermType.Number);
             // Code point 960 is the letter π, which the worksheet evaluates as the constant.

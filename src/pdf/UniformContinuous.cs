@@ -75,13 +75,11 @@ namespace StatisticalTools.pdf
 	    values                      = sys2mat(values);
 
 	    Int32 n                     = GetNumOfElements(values);
-	    Int32 aux_0                 = 0;
-	    Int32 aux_1                 = 0;
 
 	    // The counts of variables in each bound decide whether the bounds can be compared
 	    // numerically.
-	    aux_0                       = getArrayOfVariables(lowerBound, store).Length;
-	    aux_1                       = getArrayOfVariables(upperBound, store).Length;
+	    Int32 lowerBoundVariables   = getArrayOfVariables(lowerBound, store).Length;
+	    Int32 upperBoundVariables   = getArrayOfVariables(upperBound, store).Length;
 
 	    // Builds eval(a > b). The resulting text "1" means the comparison was true.
 	    form.Clear();
@@ -92,7 +90,7 @@ namespace StatisticalTools.pdf
 		
 	    // Reversed numeric bounds are swapped, so (6, 2) is treated as [2, 6]. Bounds with
 	    // variables are never swapped.
-	    if( aux_0 == 0 && aux_1 == 0 && Computation.Preprocessing(form.ToArray(), ref store)[0].ToString() == "1" )
+	    if( lowerBoundVariables == 0 && upperBoundVariables == 0 && Computation.Preprocessing(form.ToArray(), ref store)[0].ToString() == "1" )
 		{
 		Term[] temp             = lowerBound;
 		lowerBound              = upperBound;

@@ -59,7 +59,6 @@ namespace StatisticalTools.pdf
         public static Term[] getPdf(Term[] values, Term[] scale, Term[] shape, Store store)
         {
             //sanatize
-            Term zero = new Term("0", TermType.Number, 0);
             Term one = new Term("1", TermType.Number, 0);
             // Scale and shape are reduced to numbers here, so they must evaluate numerically; zero
             // or negative values raise a domain error before any term is built.

@@ -32,11 +32,11 @@ namespace StatisticalTools.RandomNumbers
 
         public static bool LowLevelEvaluation(Term root, Term[][] args, ref Store context, ref Term[] result)
         {
-            Term[] start = root.ArgsCount > 2 ? Computation.Preprocessing(args[0], ref context) : new Term[] { new Term("0", TermType.Number, 0) };
-            Term[] end = root.ArgsCount > 3 ? Computation.Preprocessing(args[1], ref context) : new Term[] { new Term("1", TermType.Number, 0) };
-            Term[] size_row = Computation.Preprocessing(args[root.ArgsCount - 2], ref context);  
-            Term[] size_col = Computation.Preprocessing(args[root.ArgsCount - 1], ref context);
-            result = getRandom(start, end , size_row, size_col, context);
+            Term[] size_row = root.ArgsCount > 2 ? Computation.Preprocessing(args[0], ref context) : new Term[] { new Term("0", TermType.Number, 0) };
+            Term[] size_col = root.ArgsCount > 3 ? Computation.Preprocessing(args[1], ref context) : new Term[] { new Term("1", TermType.Number, 0) };
+            Term[] value_min = Computation.Preprocessing(args[root.ArgsCount - 2], ref context);  
+            Term[] value_max = Computation.Preprocessing(args[root.ArgsCount - 1], ref context);
+            result = getRandom(size_row, size_col , value_min, value_max, context);
             return true;
         }
 

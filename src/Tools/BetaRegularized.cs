@@ -71,8 +71,8 @@ namespace StatisticalTools.Tools
 
                     concat.AddRange(TermsConverter.ToTerms(j.ToString()));
                     concat.Add(new Term(Functions.El, TermType.Function, 2));
-                    Term[] noElement = Computation.Preprocessing(concat.ToArray(), ref context);
-                    BetaArray.AddRange(getBetaRegularized(noElement, var_a, var_b, context));
+                    Term[] element = Computation.Preprocessing(concat.ToArray(), ref context);
+                    BetaArray.AddRange(getBetaRegularized(element, var_a, var_b, context));
                 }
 
                 // Builds the result in postfix form: the n results plus 1 and n feed mat with n+2
@@ -96,7 +96,7 @@ namespace StatisticalTools.Tools
         public static Term[] getBetaRegularized(Term[] values, Term[] var_a, Term[] var_b, Store store)
         {
             List<Term> concat = new List<Term>();
-            List<Term> BestAux = new List<Term>();
+            List<Term> result = new List<Term>();
 
             Term zero = new Term("0", TermType.Constant, 0);
             Term one = new Term("1", TermType.Constant, 0);
@@ -163,7 +163,7 @@ namespace StatisticalTools.Tools
             concat.Add(new Term("+", TermType.Operator, 2));
             concat.Add(new Term(Functions.Exp, TermType.Function, 1));
             // The prefactor is computed from the original x, a and b.
-            Term[] BESTAUX = Computation.Preprocessing(concat.ToArray(), ref store);
+            Term[] prefactor = Computation.Preprocessing(concat.ToArray(), ref store);
 
             // Use the symmetry relation when x >= (a+1)/(a+b+2).
             concat.Clear();
@@ -181,12 +181,12 @@ namespace StatisticalTools.Tools
 
             concat.Add(new Term("<", TermType.Operator, 2));
             concat.Add(new Term(Functions.Eval, TermType.Function, 1));
-            // status is true when x < (a+1)/(a+b+2) fails. In that case the code uses I_x(a,b) = 1
-            // - I_(1-x)(b,a) so the continued fraction converges quickly. Example: a=b=1 gives a
+            // symmetric is true when x < (a+1)/(a+b+2) fails. In that case the code uses I_x(a,b) =
+            // 1 - I_(1-x)(b,a) so the continued fraction converges quickly. Example: a=b=1 gives a
             // threshold of 0.5.
-            bool status = Computation.Preprocessing(concat.ToArray(), ref store)[0].ToString() == "0";
+            bool symmetric = Computation.Preprocessing(concat.ToArray(), ref store)[0].ToString() == "0";
 
-            if (status)
+            if (symmetric)
             {
                 // The arrays are cloned so the swap does not alias the caller's arrays.
                 Term[] hold_var_a = (Term[])var_a.Clone();
@@ -461,23 +461,23 @@ namespace StatisticalTools.Tools
 
             }; //for loop
 
-            // Result = prefactor * v / a. Here a is the swapped value when status is set, which
-            // matches the symmetric form.
-            BestAux.AddRange(BESTAUX);
-            BestAux.AddRange(var_v);
-            BestAux.Add(new Term("*", TermType.Operator, 2));
-            BestAux.AddRange(var_a);
-            BestAux.Add(new Term("/", TermType.Operator, 2));
+            // Result = prefactor * v / a. Here a is the swapped value when symmetric is set, which
+            // matches that form.
+            result.AddRange(prefactor);
+            result.AddRange(var_v);
+            result.Add(new Term("*", TermType.Operator, 2));
+            result.AddRange(var_a);
+            result.Add(new Term("/", TermType.Operator, 2));
             // Under symmetry the computed value is I_(1-x)(b,a), so the result is 1 minus that
             // value.
-            if (status)
+            if (symmetric)
             {
-                BestAux.Add(new Term("-", TermType.Operator, 1));
-                BestAux.Add(one);
-                BestAux.Add(new Term("+", TermType.Operator, 2));
+                result.Add(new Term("-", TermType.Operator, 1));
+                result.Add(one);
+                result.Add(new Term("+", TermType.Operator, 2));
             }
 
-            return Computation.Preprocessing(BestAux.ToArray(), ref store);
+            return Computation.Preprocessing(result.ToArray(), ref store);
         }
     }
 }

@@ -177,51 +177,51 @@ namespace StatisticalTools.Tools
             // taken as 1 - P.
             if (Computation.Preprocessing(terms_oud.ToArray(), ref store)[0].ToString() == "1")
             {
-                // t_result holds the running denominator a+i, starting at a so that the first step
-                // gives a+1.
-                Term[] t_result = var_a;
+                // t_denominator holds the running denominator a+i, starting at a so that the first
+                // step gives a+1.
+                Term[] t_denominator = var_a;
 
                 terms_oud.Clear();
                 terms_oud.Add(t_one);
                 terms_oud.AddRange(var_a);
                 terms_oud.Add(new Term("/", TermType.Operator, 2));
-                // The series starts at its first term 1/a; t_part1 is the running sum and t_part2
+                // The series starts at its first term 1/a; t_sum is the running sum and t_term
                 // the current term.
-                Term[] t_part1 = Computation.Preprocessing(terms_oud.ToArray(), ref store);
-                Term[] t_part2 = t_part1;
+                Term[] t_sum = Computation.Preprocessing(terms_oud.ToArray(), ref store);
+                Term[] t_term = t_sum;
 
                 int n = 1000;
                 for (int i = 1; i <= n; i++)
                 {
                     terms_oud.Clear();
-                    terms_oud.AddRange(t_result);
+                    terms_oud.AddRange(t_denominator);
                     terms_oud.Add(t_one);
                     terms_oud.Add(new Term("+", TermType.Operator, 2));
                     terms_oud.Add(new Term(Functions.Eval, TermType.Function, 1));
-                    t_result = Computation.Preprocessing(terms_oud.ToArray(), ref store);
+                    t_denominator = Computation.Preprocessing(terms_oud.ToArray(), ref store);
 
                     terms_oud.Clear();
-                    terms_oud.AddRange(t_part2);
+                    terms_oud.AddRange(t_term);
                     terms_oud.AddRange(values);
                     terms_oud.Add(new Term("*", TermType.Operator, 2));
-                    terms_oud.AddRange(t_result);
+                    terms_oud.AddRange(t_denominator);
                     terms_oud.Add(new Term("/", TermType.Operator, 2));
                     terms_oud.Add(new Term(Functions.Eval, TermType.Function, 1));
                     // Each new term is the previous one times x/(a+i); for a=2, x=1 the terms are
                     // 1/2, 1/6, 1/24, and so on.
-                    t_part2 = Computation.Preprocessing(terms_oud.ToArray(), ref store);
+                    t_term = Computation.Preprocessing(terms_oud.ToArray(), ref store);
 
                     terms_oud.Clear();
-                    terms_oud.AddRange(t_part1);
-                    terms_oud.AddRange(t_part2);
+                    terms_oud.AddRange(t_sum);
+                    terms_oud.AddRange(t_term);
                     terms_oud.Add(new Term("+", TermType.Operator, 2));
                     terms_oud.Add(new Term(Functions.Eval, TermType.Function, 1));
-                    t_part1 = Computation.Preprocessing(terms_oud.ToArray(), ref store);
+                    t_sum = Computation.Preprocessing(terms_oud.ToArray(), ref store);
 
                     terms_oud.Clear();
-                    terms_oud.AddRange(t_part2);
+                    terms_oud.AddRange(t_term);
                     terms_oud.Add(new Term(Functions.Abs, TermType.Function, 1));
-                    terms_oud.AddRange(t_part1);
+                    terms_oud.AddRange(t_sum);
                     terms_oud.Add(new Term(Functions.Abs, TermType.Function, 1));
                     terms_oud.AddRange(epsilon1);
                     terms_oud.Add(new Term("*", TermType.Operator, 2));
@@ -239,7 +239,7 @@ namespace StatisticalTools.Tools
                 // Builds 1 - sum·exp(a·ln x - ln Γ(a) - x); working in logarithms, with ln Γ(a)
                 // taken directly, keeps x^a and Γ(a) from overflowing for large a.
                 terms_new.Add(t_one);
-                terms_new.AddRange(t_part1);
+                terms_new.AddRange(t_sum);
                 terms_new.AddRange(var_a);
                 terms_new.AddRange(values);
                 terms_new.Add(new Term(Functions.Ln, TermType.Function, 1));
@@ -268,8 +268,8 @@ namespace StatisticalTools.Tools
                 terms_oud.Add(t_one);
                 terms_oud.AddRange(epsilon2);
                 terms_oud.Add(new Term("/", TermType.Operator, 2));
-                // custom1 starts at 1/1e-30, a very large value, and c and d start at 1/b.
-                Term[] custom1 = Computation.Preprocessing(terms_oud.ToArray(), ref store);
+                // numerator_ratio starts at 1/1e-30, a very large value, and c and d start at 1/b.
+                Term[] numerator_ratio = Computation.Preprocessing(terms_oud.ToArray(), ref store);
 
                 terms_oud.Clear();
                 terms_oud.Add(t_one);
@@ -325,21 +325,21 @@ namespace StatisticalTools.Tools
                     terms_oud.Clear();
                     terms_oud.AddRange(b);
                     terms_oud.AddRange(a_i);
-                    terms_oud.AddRange(custom1);
+                    terms_oud.AddRange(numerator_ratio);
                     terms_oud.Add(new Term("/", TermType.Operator, 2));
                     terms_oud.Add(new Term("+", TermType.Operator, 2));
                     terms_oud.Add(new Term(Functions.Eval, TermType.Function, 1));
-                    custom1 = Computation.Preprocessing(terms_oud.ToArray(), ref store);
+                    numerator_ratio = Computation.Preprocessing(terms_oud.ToArray(), ref store);
 
                     terms_oud.Clear();
-                    terms_oud.AddRange(custom1);
+                    terms_oud.AddRange(numerator_ratio);
                     terms_oud.Add(new Term(Functions.Abs, TermType.Function, 1));
                     terms_oud.AddRange(epsilon2);
                     terms_oud.Add(new Term("<", TermType.Operator, 2));
                     terms_oud.Add(new Term(Functions.Eval, TermType.Function, 1));
-                    // custom1 gets the same floor, for the same reason.
+                    // numerator_ratio gets the same floor, for the same reason.
                     if (Computation.Preprocessing(terms_oud.ToArray(), ref store)[0].ToString() == "1")
-                        custom1 = epsilon2;
+                        numerator_ratio = epsilon2;
 
                     terms_oud.Clear();
                     terms_oud.Add(t_one);
@@ -350,30 +350,30 @@ namespace StatisticalTools.Tools
 
                     terms_oud.Clear();
                     terms_oud.AddRange(d);
-                    terms_oud.AddRange(custom1);
+                    terms_oud.AddRange(numerator_ratio);
                     terms_oud.Add(new Term("*", TermType.Operator, 2));
                     terms_oud.Add(new Term(Functions.Eval, TermType.Function, 1));
-                    Term[] custom2 = Computation.Preprocessing(terms_oud.ToArray(), ref store);
+                    Term[] step_factor = Computation.Preprocessing(terms_oud.ToArray(), ref store);
 
                     terms_oud.Clear();
                     terms_oud.AddRange(c);
-                    terms_oud.AddRange(custom2);
+                    terms_oud.AddRange(step_factor);
                     terms_oud.Add(new Term("*", TermType.Operator, 2));
                     terms_oud.Add(new Term(Functions.Eval, TermType.Function, 1));
-                    // c accumulates the product of the per-step factors custom2 and is the value
-                    // of the continued fraction.
+                    // c accumulates the product of the per-step factors step_factor and is the
+                    // value of the continued fraction.
                     c = Computation.Preprocessing(terms_oud.ToArray(), ref store);
 
                     terms_oud.Clear();
-                    terms_oud.AddRange(custom2);
+                    terms_oud.AddRange(step_factor);
                     terms_oud.Add(t_one);
                     terms_oud.Add(new Term("-", TermType.Operator, 2));
                     terms_oud.Add(new Term(Functions.Abs, TermType.Function, 1));
                     terms_oud.AddRange(epsilon1);
                     terms_oud.Add(new Term("<", TermType.Operator, 2));
                     terms_oud.Add(new Term(Functions.Eval, TermType.Function, 1));
-                    // The loop has converged once the factor custom2 is within 1e-15 of 1; as in
-                    // the series, running out of iterations reports the result as invalid.
+                    // The loop has converged once the factor step_factor is within 1e-15 of 1; as
+                    // in the series, running out of iterations reports the result as invalid.
                     if (Computation.Preprocessing(terms_oud.ToArray(), ref store)[0].ToString() == "1")
                         break;
                     else

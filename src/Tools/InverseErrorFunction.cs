@@ -64,26 +64,26 @@ namespace StatisticalTools.Tools
         {
             List<Term> terms_oud = new List<Term>();
             List<Term> terms_new = new List<Term>();
-            // b is the matrix form of the input; its element count picks either the scalar path or
-            // the per-element path.
-            Term[] b = SharedFunctions.sys2mat(values);
-            int num_of_elements = SharedFunctions.GetNumOfElements(b);
+            // vec is the matrix form of the input; its element count picks either the scalar path
+            // or the per-element path.
+            Term[] vec = SharedFunctions.sys2mat(values);
+            int num_of_elements = SharedFunctions.GetNumOfElements(vec);
             
             if (num_of_elements <= 0)
                 return new TNumber(AdvancedMath.InverseErf(Computation.NumericCalculation(values, ref store).obj.ToDouble())).obj.ToTerms();
 
-            terms_new.AddRange(b);
+            terms_new.AddRange(vec);
             for (int i = 1; i <= num_of_elements; i++)
             {
                 terms_oud.Clear();
-                terms_oud.AddRange(b);
+                terms_oud.AddRange(vec);
                 terms_oud.Add(new Term(i.ToString(), TermType.Operand, 0));
                 terms_oud.Add(new Term(Functions.El, TermType.Function, 2));
                 terms_oud.Add(new Term(Functions.Eval, TermType.Function, 1));
                 // Each element is reduced to a double before the call, so symbolic elements only
                 // work if they evaluate to a number.
-                double terms_oud1 = Computation.NumericCalculation(terms_oud.ToArray(), ref store).obj.ToDouble();
-                terms_new.AddRange(new TNumber(AdvancedMath.InverseErf(terms_oud1)).obj.ToTerms());
+                double element = Computation.NumericCalculation(terms_oud.ToArray(), ref store).obj.ToDouble();
+                terms_new.AddRange(new TNumber(AdvancedMath.InverseErf(element)).obj.ToTerms());
             }
 
             // The result is built in the same layout as the other functions: the input column

@@ -63,8 +63,8 @@ namespace StatisticalTools.CDF {
 
             // The positivity check runs only when the scale contains no unresolved variables; a
             // symbolic scale passes through unchecked and yields a symbolic result.
-            var test = SharedFunctions.getArrayOfVariables(stdDev, store);
-            if (test.Length == 0 && Computation.NumericCalculation(stdDev, ref store).obj.ToDouble() <= 0)
+            var variables = SharedFunctions.getArrayOfVariables(stdDev, store);
+            if (variables.Length == 0 && Computation.NumericCalculation(stdDev, ref store).obj.ToDouble() <= 0)
                 throw new MathException(Errors.InvalidArgValue);
 
             // From here on values is treated as a vector; nb is its element count, and a count of

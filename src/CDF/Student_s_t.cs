@@ -58,8 +58,8 @@ namespace StatisticalTools.CDF {
 
             // nu is checked for being positive only when it is purely numeric; a symbolic nu skips
             // the check.
-            var test = SharedFunctions.getArrayOfVariables(nDoF, store);
-            if (test.Length == 0 && Computation.NumericCalculation(nDoF, ref store).obj.ToDouble() <= 0)
+            var variables = SharedFunctions.getArrayOfVariables(nDoF, store);
+            if (variables.Length == 0 && Computation.NumericCalculation(nDoF, ref store).obj.ToDouble() <= 0)
                 throw new MathException(Errors.InvalidArgValue);
 
             values = SharedFunctions.sys2mat(values);// convert to vectores
@@ -67,7 +67,7 @@ namespace StatisticalTools.CDF {
             // Scalar branch. The three beta arguments are each preprocessed separately before
             // being passed to getBetaRegularized.
             if (nb <= 0) {
-                // tmpTerm1 = nu / (t^2 + nu), which lies in (0, 1] for positive nu.
+                // betaX = nu / (t^2 + nu), which lies in (0, 1] for positive nu.
                 tmpTerms0.Clear();
                 tmpTerms0.AddRange(nDoF);
                 tmpTerms0.AddRange(values);
@@ -76,19 +76,19 @@ namespace StatisticalTools.CDF {
                 tmpTerms0.AddRange(nDoF);
                 tmpTerms0.Add(new Term("+", TermType.Operator, 2));
                 tmpTerms0.Add(new Term("/", TermType.Operator, 2));
-                var tmpTerm1 = Computation.Preprocessing(tmpTerms0.ToArray(), ref store);
+                var betaX = Computation.Preprocessing(tmpTerms0.ToArray(), ref store);
 
                 tmpTerms0.Clear();
                 tmpTerms0.AddRange(nDoF);
                 tmpTerms0.Add(n2);
                 tmpTerms0.Add(new Term("/", TermType.Operator, 2));
-                var tmpTerm20 = Computation.Preprocessing(tmpTerms0.ToArray(), ref store);
+                var betaA = Computation.Preprocessing(tmpTerms0.ToArray(), ref store);
 
                 tmpTerms0.Clear();
                 tmpTerms0.Add(n1);
                 tmpTerms0.Add(n2);
                 tmpTerms0.Add(new Term("/", TermType.Operator, 2));
-                var tmpTerm21 = Computation.Preprocessing(tmpTerms0.ToArray(), ref store);
+                var betaB = Computation.Preprocessing(tmpTerms0.ToArray(), ref store);
 
                 // The symmetry of t gives if(t > 0, 1 - I/2, I/2). At t = 0, x = 1 and I = 1, so
                 // the result is 0.5. For example, with nu = 1 and t = 1, x = 1/2, I_{1/2}(1/2,
@@ -99,11 +99,11 @@ namespace StatisticalTools.CDF {
                 terms.Add(n1);
                 // The beta term is built twice, once for each branch of the if, because the
                 // postfix sequence needs a separate copy of the terms for each use.
-                terms.AddRange(Tools.BetaRegularized.getBetaRegularized(tmpTerm1, tmpTerm20, tmpTerm21, store));
+                terms.AddRange(Tools.BetaRegularized.getBetaRegularized(betaX, betaA, betaB, store));
                 terms.Add(n2);
                 terms.Add(new Term("/", TermType.Operator, 2));
                 terms.Add(new Term("-", TermType.Operator, 2));
-                terms.AddRange(Tools.BetaRegularized.getBetaRegularized(tmpTerm1, tmpTerm20, tmpTerm21, store));
+                terms.AddRange(Tools.BetaRegularized.getBetaRegularized(betaX, betaA, betaB, store));
                 terms.Add(n2);
                 terms.Add(new Term("/", TermType.Operator, 2));
                 terms.Add(new Term(Functions.If, TermType.Function, 3));
@@ -115,12 +115,12 @@ namespace StatisticalTools.CDF {
                 tmpTerms0.AddRange(nDoF);
                 tmpTerms0.Add(n2);
                 tmpTerms0.Add(new Term("/", TermType.Operator, 2));
-                var tmpTerm20 = Computation.Preprocessing(tmpTerms0.ToArray(), ref store);
+                var betaA = Computation.Preprocessing(tmpTerms0.ToArray(), ref store);
                 tmpTerms0.Clear();
                 tmpTerms0.Add(n1);
                 tmpTerms0.Add(n2);
                 tmpTerms0.Add(new Term("/", TermType.Operator, 2));
-                var tmpTerm21 = Computation.Preprocessing(tmpTerms0.ToArray(), ref store);
+                var betaB = Computation.Preprocessing(tmpTerms0.ToArray(), ref store);
 
                 terms.AddRange(values);
                 for (var i = 1; i <= nb; i++) {
@@ -138,7 +138,7 @@ namespace StatisticalTools.CDF {
                     tmpTerms0.AddRange(nDoF);
                     tmpTerms0.Add(new Term("+", TermType.Operator, 2));
                     tmpTerms0.Add(new Term("/", TermType.Operator, 2));
-                    var tmpTerm1 = Computation.Preprocessing(tmpTerms0.ToArray(), ref store);
+                    var betaX = Computation.Preprocessing(tmpTerms0.ToArray(), ref store);
 
                     terms.AddRange(values);
                     terms.AddRange(indexes);
@@ -146,11 +146,11 @@ namespace StatisticalTools.CDF {
                     terms.Add(n0);
                     terms.Add(new Term(">", TermType.Operator, 2));
                     terms.Add(n1);
-                    terms.AddRange(Tools.BetaRegularized.getBetaRegularized(tmpTerm1, tmpTerm20, tmpTerm21, store));
+                    terms.AddRange(Tools.BetaRegularized.getBetaRegularized(betaX, betaA, betaB, store));
                     terms.Add(n2);
                     terms.Add(new Term("/", TermType.Operator, 2));
                     terms.Add(new Term("-", TermType.Operator, 2));
-                    terms.AddRange(Tools.BetaRegularized.getBetaRegularized(tmpTerm1, tmpTerm20, tmpTerm21, store));
+                    terms.AddRange(Tools.BetaRegularized.getBetaRegularized(betaX, betaA, betaB, store));
                     terms.Add(n2);
                     terms.Add(new Term("/", TermType.Operator, 2));
                     terms.Add(new Term(Functions.If, TermType.Function, 3));

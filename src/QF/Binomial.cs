@@ -117,7 +117,7 @@ namespace StatisticalTools.QF
                 {
                     // The loop index is turned into a numeric term so it can be the upper bound of
                     // the sum.
-                    Term[] normalTerms = TermsConverter.ToTerms(i.ToString());
+                    Term[] indexTerms = TermsConverter.ToTerms(i.ToString());
                     // trials!/i!(trials-i)!*successProbability^i*(1-successProbability)^(trials-i)
                     terms.AddRange(trials);
                     terms.Add(new Term("!", TermType.Operator, 1));
@@ -143,7 +143,7 @@ namespace StatisticalTools.QF
                     terms.Add(new Term("*", TermType.Operator, 2));
                     terms.Add(I);
                     terms.Add(ZERO);
-                    terms.AddRange(normalTerms);
+                    terms.AddRange(indexTerms);
                     // Sum takes 4 arguments: the summand, the index variable i, the lower bound 0
                     // and the upper bound trunc(row).
                     terms.Add(new Term(Functions.Trunc, TermType.Function, 1));
@@ -165,14 +165,14 @@ namespace StatisticalTools.QF
                 terms.Add(new Term(Functions.Eval, TermType.Function, 1));
                 // The candidate quantile is evaluated before the correction below, because that
                 // correction needs its CDF value.
-                Term[] cdfMat = Computation.Preprocessing(terms.ToArray(), ref store);
+                Term[] candidate = Computation.Preprocessing(terms.ToArray(), ref store);
 
                 // Generate a function to validate 'probability' argument value
                 // and return quatilefunction[probability] or 0 for probability < pmf in x[0]
-                finalTerms.AddRange(cdfMat);
+                finalTerms.AddRange(candidate);
                 // The CDF of the candidate is built by the CDF.Binomial primitive with the same
                 // trials and success probability.
-                finalTerms.AddRange(CDF.Binomial.getCDF(cdfMat, trials, successProbability, store));
+                finalTerms.AddRange(CDF.Binomial.getCDF(candidate, trials, successProbability, store));
                 finalTerms.AddRange(probability);
                 finalTerms.Add(new Term("≥", TermType.Operator, 2));
                 finalTerms.Add(ZERO);
@@ -189,7 +189,7 @@ namespace StatisticalTools.QF
                 int ntl = (int)Computation.NumericCalculation(trials, ref store).obj.ToDouble();
                 for (int i = 0; i <= ntl; i++)
                 {
-                    Term[] normalTerms = TermsConverter.ToTerms(i.ToString());
+                    Term[] indexTerms = TermsConverter.ToTerms(i.ToString());
                     // trials!/i!(trials-i)!*successProbability^i*(1-successProbability)^(trials-i)
                     terms.AddRange(trials);
                     terms.Add(new Term("!", TermType.Operator, 1));
@@ -215,7 +215,7 @@ namespace StatisticalTools.QF
                     terms.Add(new Term("*", TermType.Operator, 2));
                     terms.Add(I);
                     terms.Add(ZERO);
-                    terms.AddRange(normalTerms);
+                    terms.AddRange(indexTerms);
                     terms.Add(new Term(Functions.Trunc, TermType.Function, 1));
                     terms.Add(new Term(Functions.Sum, TermType.Function, 4));
                 }
@@ -231,17 +231,17 @@ namespace StatisticalTools.QF
                 // Worksheet element indexing is 1-based here, so j runs from 1 to lengthOfVector.
                 for (int j = 1; j <= lengthOfVector; j++)
                 {
-                    Term[] normalTerms = TermsConverter.ToTerms(j.ToString());
+                    Term[] indexTerms = TermsConverter.ToTerms(j.ToString());
                     // The scratch list is reused for each element's range test, so it is cleared
                     // first.
                     terms.Clear();
                     terms.AddRange(probability);
-                    terms.AddRange(normalTerms);
+                    terms.AddRange(indexTerms);
                     terms.Add(new Term(Functions.El, TermType.Function, 2));
                     terms.Add(ONE);
                     terms.Add(new Term("≤", TermType.Operator, 2));
                     terms.AddRange(probability);
-                    terms.AddRange(normalTerms);
+                    terms.AddRange(indexTerms);
                     terms.Add(new Term(Functions.El, TermType.Function, 2));
                     terms.Add(ZERO);
                     terms.Add(new Term("≥", TermType.Operator, 2));
@@ -258,21 +258,21 @@ namespace StatisticalTools.QF
                         terms.AddRange(trials);
                         terms.Add(new Term(Functions.Range, TermType.Function, 2));
                         terms.AddRange(probability);
-                        terms.AddRange(normalTerms);
+                        terms.AddRange(indexTerms);
                         terms.Add(new Term(Functions.El, TermType.Function, 2));
                         terms.Add(new Term(Functions.Linterp, TermType.Function, 3));
                         terms.Add(new Term(Functions.Trunc, TermType.Function, 1));
                         terms.Add(new Term(Functions.Eval, TermType.Function, 1));
                         // The truncated interpolated quantile for element j is evaluated on its
                         // own, so its CDF can be compared against that element.
-                        Term[] trialMat = Computation.Preprocessing(terms.ToArray(), ref store);
+                        Term[] candidate = Computation.Preprocessing(terms.ToArray(), ref store);
 
                         // The same +0/+1 correction as the scalar branch is applied per element
                         // and stays on the stack as one value.
-                        finalTerms.AddRange(trialMat);
-                        finalTerms.AddRange(CDF.Binomial.getCDF(trialMat, trials, successProbability, store));
+                        finalTerms.AddRange(candidate);
+                        finalTerms.AddRange(CDF.Binomial.getCDF(candidate, trials, successProbability, store));
                         finalTerms.AddRange(probability);
-                        finalTerms.AddRange(normalTerms);
+                        finalTerms.AddRange(indexTerms);
                         finalTerms.Add(new Term(Functions.El, TermType.Function, 2));
                         finalTerms.Add(new Term("≥", TermType.Operator, 2));
                         finalTerms.Add(ZERO);

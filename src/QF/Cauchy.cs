@@ -51,7 +51,7 @@ namespace StatisticalTools.QF
             Term M0 = new Term("0",TermType.Number, 0);
             Term M1 = new Term("1",TermType.Number, 0);
             Term M2 = new Term("2",TermType.Number, 0);
-            Term Symbol = new Term("π", TermType.Number, 0);
+            Term Pi = new Term("π", TermType.Number, 0);
             
             // scale checker
             if (SharedFunctions.getArrayOfVariables(scale, store).Length == 0 && Computation.NumericCalculation(scale, ref store).obj.ToDouble() <= 0) {throw new MathException(Errors.ArgumentDomainError);} // error: scale of Cauchy must be a positive Term
@@ -86,7 +86,7 @@ namespace StatisticalTools.QF
 		        words.AddRange(position);
 		        words.AddRange(scale);
 		
-		        words.Add(Symbol);
+		        words.Add(Pi);
 		
 		        words.AddRange(values);
 		        words.Add(M1);
@@ -129,7 +129,7 @@ namespace StatisticalTools.QF
 				        words.AddRange(position);
 				        words.AddRange(scale);
 
-				        words.Add(Symbol);
+				        words.Add(Pi);
 
 				        words.AddRange(values);
 				        words.AddRange(ipos);

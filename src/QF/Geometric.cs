@@ -153,15 +153,15 @@ namespace StatisticalTools.QF
                 terms.AddRange(probability);
                 for (int i = 1; i <= lengthOfVector; i++)
                 {
-                    Term[] normalTerms = TermsConverter.ToTerms(i.ToString());
+                    Term[] indexTerms = TermsConverter.ToTerms(i.ToString());
                     validationTerms.Clear();
                     validationTerms.AddRange(probability);
-                    validationTerms.AddRange(normalTerms);
+                    validationTerms.AddRange(indexTerms);
                     validationTerms.Add(new Term(Functions.El, TermType.Function, 2));
                     validationTerms.Add(ONE);
                     validationTerms.Add(new Term("≤", TermType.Operator, 2));
                     validationTerms.AddRange(probability);
-                    validationTerms.AddRange(normalTerms);
+                    validationTerms.AddRange(indexTerms);
                     validationTerms.Add(new Term(Functions.El, TermType.Function, 2));
                     validationTerms.Add(ZERO);
                     // Vector elements require 0 < p ≤ 1, a strict lower bound unlike the ≥ 0 in
@@ -175,26 +175,26 @@ namespace StatisticalTools.QF
                         // The same nested-if expression as the scalar branch, with p replaced by
                         // element i. It is left unevaluated until the final Preprocessing.
                         terms.AddRange(probability);
-                        terms.AddRange(normalTerms);
+                        terms.AddRange(indexTerms);
                         terms.Add(new Term(Functions.El, TermType.Function, 2));
                         terms.Add(ZERO);
                         terms.Add(new Term("≡", TermType.Operator, 2));
                         terms.AddRange(probability);
-                        terms.AddRange(normalTerms);
+                        terms.AddRange(indexTerms);
                         terms.Add(new Term(Functions.El, TermType.Function, 2));
                         terms.AddRange(trialSuccessProbability);
                         terms.Add(new Term("≤", TermType.Operator, 2));
                         terms.Add(new Term("|", TermType.Operator, 2));
                         terms.Add(ZERO);
                         terms.AddRange(probability);
-                        terms.AddRange(normalTerms);
+                        terms.AddRange(indexTerms);
                         terms.Add(new Term(Functions.El, TermType.Function, 2));
                         terms.Add(ONE);
                         terms.Add(new Term("≡", TermType.Operator, 2));
                         terms.Add(new Term("∞", TermType.Number, 0));
                         terms.Add(ONE);
                         terms.AddRange(probability);
-                        terms.AddRange(normalTerms);
+                        terms.AddRange(indexTerms);
                         terms.Add(new Term(Functions.El, TermType.Function, 2));
                         terms.Add(new Term("-", TermType.Operator, 2));
                         terms.Add(ONE);

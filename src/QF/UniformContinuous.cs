@@ -66,9 +66,9 @@ namespace StatisticalTools.QF
          if(numOfLowerBound == 0 && numOfUpperBound == 0 &&
             (Computation.Preprocessing(elements.ToArray(), ref store)[0]).ToString() == "1") {
             // swap bounds
-            Term[] clonnedLBound = lowerBound;
+            Term[] temp = lowerBound;
             lowerBound = upperBound;
-            upperBound = clonnedLBound;
+            upperBound = temp;
          } else { }
          // OPERATIONS
          if(numOfElements <= 0) {

@@ -32,8 +32,7 @@ namespace StatisticalTools.QF
             SMath.Manager.Term[] lowerBound = SMath.Math.Computation.Preprocessing(args[1], ref context);
             SMath.Manager.Term[] upperBound = SMath.Math.Computation.Preprocessing(args[2], ref context);
 
-            // The method is named getCDF but builds the quantile expression.
-            result = getCDF(probability, lowerBound, upperBound, context);
+            result = getQF(probability, lowerBound, upperBound, context);
             return true;
         }
 
@@ -45,7 +44,7 @@ namespace StatisticalTools.QF
         /// <param name="upperBound">Array of the maximum term (value).</param>
         /// <param name="store">Store.</param>
         /// <returns>Array of terms qf(value, lowerBound, upperBound, storeContext).</returns>
-        public static SMath.Manager.Term[] getCDF(SMath.Manager.Term[] probability, SMath.Manager.Term[] lowerBound, SMath.Manager.Term[] upperBound, SMath.Math.Store store)
+        public static SMath.Manager.Term[] getQF(SMath.Manager.Term[] probability, SMath.Manager.Term[] lowerBound, SMath.Manager.Term[] upperBound, SMath.Math.Store store)
         {
             List<SMath.Manager.Term> statement = new List<SMath.Manager.Term>();
             List<SMath.Manager.Term> finalStatement = new List<SMath.Manager.Term>();

@@ -34,8 +34,8 @@ namespace StatisticalTools.pdf
         public static bool LowLevelEvaluation(Term root, Term[][] args, ref Store context, ref Term[] result)
         {
             Term[] trials = Computation.Preprocessing(args[0], ref context);
-            Term[] failureProbability = Computation.Preprocessing(args[1], ref context);
-            result = getPdf(trials, failureProbability, context);
+            Term[] trialSuccessProbability = Computation.Preprocessing(args[1], ref context);
+            result = getPdf(trials, trialSuccessProbability, context);
             return true;
         }
 
